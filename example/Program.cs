@@ -35,7 +35,7 @@ string Hex(Color c) { Color32 x = c; return $"{x.r:X2}{x.g:X2}{x.b:X2}"; }
 Point(Host.MoonAt("Titan"));
 var onMap = Host.Labels(GUI.Calls.Take(GUI.Calls.FindLastIndex(c => c.Texture != null)));
 Console.WriteLine("Titan's labels on the map: " + string.Join(", ", onMap.Where(l => l.Text is "TITAN" or "700").Select(l => $"{l.Text} #{Hex(l.Color)}")));
-Point(Host.MoonAt("Artifice"));
+Point(Host.MoonAt("Experimentation"));
 Point(new Vector2(5, 5));
 
 var before = GUI.Calls.First(c => c.Texture != null && c.Texture.width > 100).Texture.width;

@@ -58,6 +58,7 @@ public class JobTests {
 	public void ClosingThePauseMenuHidesTheMap() {
 		Host.Menu.OpenQuickMenu();
 		Host.Buttons()[2].onClick.Invoke(); PlayerLoop.Frame();
+		Assert.True(Host.MapDrawn);
 		Host.Menu.CloseQuickMenu(); PlayerLoop.Frame();
 		Assert.Equal("map closed, pause menu closed, buttons shown", Host.State());
 	}

@@ -35,7 +35,6 @@ namespace UnityEngine {
 		Color32[] pixels;
 		public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; pixels = new Color32[width * height]; }
 		public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
-		public Color32[] GetPixels32() => (Color32[])pixels.Clone();
 		public void Apply() { }
 		public static Texture2D whiteTexture { get; } = new Texture2D(4, 4, TextureFormat.RGBA32, false) { pixels = Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray() };
 	}
