@@ -83,9 +83,9 @@ namespace BepInEx.Configuration {
 
 		public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description = null) {
 			var d = new ConfigDefinition(section, key);
-			var entry = new ConfigEntry<T> { Definition = d, Value = values.TryGetValue(d, out var text)
-				? (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text) : defaultValue };
-			values[d] = TypeDescriptor.GetConverter(typeof(T)).ConvertToInvariantString(entry.Value);
+			var converter = TypeDescriptor.GetConverter(typeof(T));
+			var entry = new ConfigEntry<T> { Definition = d, Value = values.TryGetValue(d, out var text) ? (T)converter.ConvertFromInvariantString(text) : defaultValue };
+			values[d] = converter.ConvertToInvariantString(entry.Value);
 			if (description != null) descriptions[d] = description;
 			Save();
 			return entry;
