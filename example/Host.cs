@@ -64,8 +64,10 @@ public static class Host {
 
 	// Each label is drawn twice, shadow first: the second of each pair is the text the player reads.
 	public static List<DrawCall> Labels(IEnumerable<DrawCall> calls) => calls.Where(c => c.Text != null).Where((c, i) => i % 2 == 1).ToList();
-	// The info tab is the last texture drawn, and its labels follow it.
-	public static List<DrawCall> InfoTab() => Labels(GUI.Calls.Skip(GUI.Calls.FindLastIndex(c => c.Texture != null) + 1));
+	// The info tab is the last texture drawn: its labels follow it, the map's labels come before it.
+	static int InfoTabIndex => GUI.Calls.FindLastIndex(c => c.Texture != null);
+	public static List<DrawCall> InfoTab() => Labels(GUI.Calls.Skip(InfoTabIndex + 1));
+	public static List<DrawCall> MapLabels() => Labels(GUI.Calls.Take(InfoTabIndex));
 	// A moon's sprite is the last texture drawn before its name label; returns the sprite's centre.
 	public static Vector2 MoonAt(string name) {
 		var r = GUI.Calls.Take(GUI.Calls.FindIndex(c => c.Text == name.ToUpperInvariant())).Last(c => c.Texture != null).Rect;

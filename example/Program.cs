@@ -33,15 +33,16 @@ void Point(Vector2 at) {
 }
 string Hex(Color c) { Color32 x = c; return $"{x.r:X2}{x.g:X2}{x.b:X2}"; }
 Point(Host.MoonAt("Titan"));
-var onMap = Host.Labels(GUI.Calls.Take(GUI.Calls.FindLastIndex(c => c.Texture != null)));
-Console.WriteLine("Titan's labels on the map: " + string.Join(", ", onMap.Where(l => l.Text is "TITAN" or "700").Select(l => $"{l.Text} #{Hex(l.Color)}")));
+Console.WriteLine("Titan's labels on the map: " + string.Join(", ", Host.MapLabels().Where(l => l.Text is "TITAN" or "700").Select(l => $"{l.Text} #{Hex(l.Color)}")));
 Point(Host.MoonAt("Experimentation"));
 Point(new Vector2(5, 5));
 
-var before = GUI.Calls.First(c => c.Texture != null && c.Texture.width > 100).Texture.width;
+// The map square is the second texture drawn, after the backdrop.
+int MapSquare() => GUI.Calls.Where(c => c.Texture != null).ElementAt(1).Texture.width;
+var before = MapSquare();
 Screen.SetResolution(1280, 720, true);
 PlayerLoop.Frame();
-Console.WriteLine($"\nScreen 1280x720: map square rebaked from {before} to {GUI.Calls.First(c => c.Texture != null && c.Texture.width > 100).Texture.width} pixels");
+Console.WriteLine($"\nScreen 1280x720: map square rebaked from {before} to {MapSquare()} pixels");
 
 Console.WriteLine("\nThe player closes the pause menu.");
 Host.Menu.CloseQuickMenu(); PlayerLoop.Frame();

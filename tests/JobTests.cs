@@ -135,7 +135,7 @@ public class JobTests {
 		Event.current.mousePosition = Host.MoonAt("Titan"); PlayerLoop.Frame();
 		Assert.Equal(new[] { "TITAN", "RISK LEVEL", "S+", "ROUTE PRICE", "700", "STATUS", "UNLOCKED", "WEATHER", "Stormy + Foggy", "SPECIAL", "BASE GAME", "8 Titan: no terminal node, only this description." },
 			Host.InfoTab().Select(l => l.Text));
-		var onMap = Host.Labels(GUI.Calls.Take(GUI.Calls.FindLastIndex(c => c.Texture != null)));
+		var onMap = Host.MapLabels();
 		Assert.All(onMap.Where(l => l.Text is "TITAN" or "700"), l => Assert.Equal(new Color32(255, 100, 30, 255), (Color32)l.Color));
 		Assert.NotEqual(new Color32(255, 100, 30, 255), (Color32)onMap.Single(l => l.Text == "ARTIFICE").Color);
 		Event.current.mousePosition = new Vector2(5, 5); PlayerLoop.Frame();
