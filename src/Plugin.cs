@@ -13,7 +13,7 @@ namespace AlriVex {
     [BepInPlugin("alrivex", "AlriVex", "0.5.0")]
     [BepInDependency("imabatby.lethallevelloader", BepInDependency.DependencyFlags.HardDependency)]
     public class Plugin : BaseUnityPlugin {
-		internal static new BepInEx.Logging.ManualLogSource Log;
+		internal static BepInEx.Logging.ManualLogSource Log;
 		internal static Key ToggleKey = Key.M;
 		internal static readonly List<BepInEx.Configuration.ConfigEntry<string>> Rings = new List<BepInEx.Configuration.ConfigEntry<string>>();
 		internal static readonly List<BepInEx.Configuration.ConfigEntry<string>> Planets = new List<BepInEx.Configuration.ConfigEntry<string>>();
