@@ -92,7 +92,7 @@ namespace AlriVex {
 					// like the vanilla case.
 					if (name!=null && name.Length>0) info.Weather = name=="None" ? "Clear" : name;
 					var c = Get("Color");
-					if (c is Color) info.WeatherColor = From((Color)c);
+					if (c is Color color) info.WeatherColor = From(color);
 				}
 			} catch (Exception e) { Plugin.Log.LogDebug(e.Message); }
 			return info;
