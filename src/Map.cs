@@ -278,7 +278,7 @@ namespace AlriVex
                     var rad = Num(p[1]) * Math.PI / 180;
                     t.X = m.Center + (float)Math.Cos(rad) * ring;
                     t.Y = m.Center + (float)Math.Sin(rad) * ring;
-                    t.R = 0.85f * ((t.Base ? 13 + Math.Min(8, size) : 15 + Math.Min(9, size)));
+                    t.R = 0.85f * (t.Base ? 13 + Math.Min(8, size) : 15 + Math.Min(9, size));
                 }
                 else continue;
                 m.Planets.Add(t);
