@@ -132,7 +132,7 @@ namespace AlriVex
         /// </summary>
         public void Square(float cx, float cy, float h, float w, Rgba c) => Area(cx, cy, h + w + 1, (x, y) => w / 2 - Math.Abs(Math.Max(Math.Abs(x), Math.Abs(y)) - h) + 0.5f, c);
 
-        /// Box(); fractional coordinates give half-covered edge pixels.
+        /// Filled box from (x0, y0) to (x1, y1), scaled by a; fractional coordinates give half-covered edge pixels.
         public void Box(float x0, float y0, float x1, float y1, Rgba c, float a = 1)
             => Area((x0 + x1) / 2, (y0 + y1) / 2, Math.Max(x1 - x0, y1 - y0) / 2 + 1,
                 (x, y) => Math.Min(Math.Min((x1 - x0) / 2 - Math.Abs(x) + 0.5f, (y1 - y0) / 2 - Math.Abs(y) + 0.5f), 1) * a, c);
@@ -196,7 +196,7 @@ namespace AlriVex
     public class Sprite
     {
         public Canvas C;
-        public float X, Y; // tab-space centre
+        public float X, Y; // centre, in pixels of the map square
         public List<Label> Labels = new List<Label>();
     }
 
