@@ -1,4 +1,4 @@
-// The jobs, run through the example's host: the plug-in is loaded once, with an edited config file.
+// The plug-in in the game, run through the example's host: it is loaded once, with an edited config file.
 using AlriVex;
 using System;
 using System.IO;
@@ -23,7 +23,7 @@ public class Game {
 public class GameCollection : ICollectionFixture<Game> { }
 
 [Collection("game")]
-public class JobTests {
+public class PluginTests {
 	static T Field<T>(string name) => (T)typeof(MapOverlay).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MapOverlay.inst);
 
 	[Fact]
