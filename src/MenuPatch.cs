@@ -47,8 +47,8 @@ namespace AlriVex {
 			foreach (var t in go.GetComponentsInChildren<TMP_Text>(true)) t.text="> Journey map";
 			// A fresh click event drops the listeners copied from the quit button, so the clone
 			// only toggles the map.
-			var og = go.GetComponent<Button>(); og.onClick=new Button.ButtonClickedEvent();
-			og.onClick.AddListener(()=>MapOverlay.Toggle(menu));
+			var button = go.GetComponent<Button>(); button.onClick=new Button.ButtonClickedEvent();
+			button.onClick.AddListener(()=>MapOverlay.Toggle(menu));
 		}
 
 		static float Y(Transform t)=>((RectTransform)t).anchoredPosition.y;
