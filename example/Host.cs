@@ -53,8 +53,9 @@ public static class Host {
 	// BepInEx adds each plug-in to its manager object, which runs Awake.
 	public static void Load() { new GameObject("BepInEx_Manager").AddComponent<AlriVex.Plugin>(); }
 
-	public static List<Button> Buttons() =>
-		Menu.mainButtonsPanel.GetComponentsInChildren<Button>(true).OrderBy(b => b.transform.GetSiblingIndex()).ToList();
+	// The buttons of a pause menu, the host's own by default, top to bottom.
+	public static List<Button> Buttons(QuickMenuManager menu = null) =>
+		(menu ?? Menu).mainButtonsPanel.GetComponentsInChildren<Button>(true).OrderBy(b => b.transform.GetSiblingIndex()).ToList();
 	public static string Text(Button b) => b.GetComponentsInChildren<TMP_Text>(true)[0].text;
 	public static float Y(Button b) => ((RectTransform)b.transform).anchoredPosition.y;
 

@@ -79,7 +79,7 @@ public class PluginTests {
 		var (noQuit, empty) = (Menu(0, -25), Menu());
 		PlayerLoop.Frame(); PlayerLoop.Frame();
 		Console.SetOut(stdout);
-		var ys = noQuit.mainButtonsPanel.GetComponentsInChildren<Button>(true).OrderBy(b => b.transform.GetSiblingIndex()).Select(Host.Y);
+		var ys = Host.Buttons(noQuit).Select(Host.Y);
 		Assert.Equal(new[] { 0f, -25, -50 }, ys);
 		Assert.Equal("> Journey map", Host.Text(noQuit.mainButtonsPanel.transform.Find("JourneyMapButton").GetComponent<Button>()));
 		Assert.Contains("[Warning:   AlriVex] No pause menu buttons found; use the key.", log.ToString());
